@@ -1,0 +1,38 @@
+using System;
+
+
+namespace Netzwerkleser
+{
+     class Program
+    {
+        /// <summary>
+        /// Connects once at startup; start() blocks here while it waits and retries, so the read
+        /// loop begins only after that.
+        /// </summary>
+        static void Main(string[] args)
+        {
+            Leser l = new Leser();
+            l.setConnection("192.168.0.52", 4000);
+            l.registerOnConnectCallback(logToConsole);
+            l.registerOnDataCallback(logToConsole);
+            l.registerOnDisconnectCallback(logToConsole);
+            l.registerOnLogCallback(logToConsole);
+            l.start();
+
+            // Keeps the process alive while socket callbacks run on pool threads, echoing each
+            // typed line.
+            while (true)
+            {
+                String s =  Console.ReadLine().ToString();
+                Console.WriteLine("");
+                Console.WriteLine(s);
+            }
+            
+        }
+
+        public static void logToConsole(string str)
+        {
+            Console.WriteLine(str);
+        }
+    }
+}

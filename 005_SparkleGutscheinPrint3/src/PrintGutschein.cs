@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.Linq;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Diagnostics;
+using System.Windows.Forms;
+
+namespace SparkleGutscheinPrint3
+{
+    public class PrintGutschein
+    {
+        Page page;
+        Config config;
+        IList<PrintBlock> blocks;
+
+        public PrintGutschein(string argument)
+        {
+            JObject rss = JObject.Parse(argument);
+            config = JsonConvert.DeserializeObject<Config>(rss["config"].ToString());
+            config.loadFonts();
+
+            PrintBlock.setConfig(config);
+
+            IList<JToken> results = rss["blocks"].Children().ToList();
+            blocks = new List<PrintBlock>();
+
+            foreach (JToken result in rss["blocks"].Children().ToList())
+            {
+                try
+                {
+                    PrintBlock block = JsonConvert.DeserializeObject<PrintBlock>(result.ToString());
+                    blocks.Add(block);
+                }
+                catch (Exception ex) {
+                    showError(ex.Message);
+                }
+            }
+
+            printMe();
+        }
+
+        public void printMe()
+        {
+            PrintDocument printDocument = new PrintDocument();
+            printDocument.PrintController = new StandardPrintController();
+            printDocument.DocumentName = "Gutschein";
+            try
+            {
+                printDocument.PrinterSettings.PrinterName = config.Printer;
+
+                PrinterSettings.PaperSizeCollection pgs = printDocument.PrinterSettings.PaperSizes;
+                PaperSize pg = null;
+                foreach (PaperSize p in pgs)
+                {
+                    if (p.PaperName == config.PaperSizePreset)
+                    {
+                        pg = p;
+                        break;
+                    }
+                }
+
+                if (pg == null)
+                {
+                    pg = new PaperSize(config.PaperSizePreset, (int)(config.Paper_Width / 0.254), (int)(config.Paper_Height / 0.254));
+                }
+
+                if (config.Paper_Width > config.Paper_Height)
+                {
+                    printDocument.DefaultPageSettings.Landscape = true;
+                }
+
+                printDocument.DefaultPageSettings.PaperSize = pg;
+                printDocument.PrintPage += new PrintPageEventHandler(pd_PrintPage);
+                printDocument.Print();
+            }
+            catch (Exception ex)
+            {
+                showError(ex.Message);
+            }
+        }
+
+        private void pd_PrintPage(object sender, PrintPageEventArgs ev)
+        {
+            page = new Page(ev.Graphics);
+            page.PrintareaOffsetX = ev.PageSettings.PrintableArea.Left * 0.256f;
+            page.PrintareaOffsetY = ev.PageSettings.PrintableArea.Top * 0.256f;
+            ev.Graphics.PageUnit = GraphicsUnit.Millimeter;
+
+            PrintBlock.setPage(page); 
+
+            if (config.drawFrame)
+            {
+                ev.Graphics.DrawRectangle(new System.Drawing.Pen(System.Drawing.Brushes.Black, 0.2f), config.X_offset, config.Y_offset, config.Paper_Width, config.Paper_Height);
+            }
+
+            foreach (PrintBlock block in blocks)
+            {
+                block.print();
+            }
+
+            ev.HasMorePages = false;
+        }
+
+        private bool fontExists(string fontName)
+        {
+            System.Drawing.Text.InstalledFontCollection installedFontCollection = new System.Drawing.Text.InstalledFontCollection();
+            System.Drawing.FontFamily[] fontFamilies = installedFontCollection.Families;
+
+            int FoundCount = fontFamilies.Length;
+            for (int j = 0; j < FoundCount; ++j)
+            {
+                if (fontFamilies[j].Name == fontName)
+                {
+                    return true;
+                }
+
+            }
+
+            return false;
+        }
+
+        public static void showError(string error) {
+            try
+            {
+                MessageBox.Show(error);
+            }
+            catch (Exception) {
+                EventLog appLog = new EventLog();
+                appLog.Source = "SparkleGutscheinPrint3";
+                appLog.WriteEntry(error);
+            }
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+
+namespace TSSRead
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            // create instance
+            TSS tss = new TSS();
+            // get available ports
+            string[] ports = tss.getPort();
+            // The printed index is what the user types; it maps straight back into the ports
+            // array.
+            int i = 0;
+            foreach (string port in ports)
+            {
+                Console.WriteLine(i + ":" + port);
+                i++;
+            }
+            Console.Write("Bitte Comport auswählen: ");
+            string Port = Console.ReadLine();
+            // set port
+            tss.setPort(ports[Convert.ToInt32(Port)]);
+            // set callback
+            tss.setCallback(logme);
+            // start listening on comport
+            tss.start();
+            // Keeps the process alive so the background DataReceived handler can keep firing until
+            // Enter is pressed.
+            Console.ReadLine();
+        }
+
+        // example of callback function
+        public static void logme(string str)
+        {
+            Console.WriteLine(str);
+        }
+    }
+}
