@@ -10,7 +10,7 @@ namespace Comleser {
             Connector conn = new Connector();
 
             // Overrides the COM1 default; baud stays 9600 with no parity.
-            conn.setPort("COM6");
+            conn.setPort(args.Length > 0 ? args[0] : "COM6");
 
             conn.registerOnDataCallback(logToConsole);
             conn.registerOnLogCallback(logToConsole);

@@ -12,7 +12,7 @@ namespace Netzwerkleser
         static void Main(string[] args)
         {
             Leser l = new Leser();
-            l.setConnection("192.168.0.52", 4000);
+            l.setConnection(args.Length > 1 ? args[0] : "192.168.0.52", args.Length > 1 ? Convert.ToInt32(args[1]) : 4000);
             l.registerOnConnectCallback(logToConsole);
             l.registerOnDataCallback(logToConsole);
             l.registerOnDisconnectCallback(logToConsole);

@@ -1,0 +1,12 @@
+#!/bin/bash
+# Installs what the suite needs here (Debian packages), builds everything into bin/ and runs all tests.
+set -eo pipefail
+cd "$(dirname "$0")"
+packages="mono-complete libgdiplus xvfb socat xdg-utils"
+if ! dpkg -s $packages >/dev/null 2>&1; then
+  apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $packages >/dev/null
+fi
+dotnet build SparkleClient.sln -nologo -v q
+xvfb-run -a dotnet test SparkleClient.sln --no-build -nologo 2>&1 | tee /tmp/sparkle-test.log
+# One closing line for CI: N passed, N failed
+grep -oE '(Failed|Passed): +[0-9]+' /tmp/sparkle-test.log | awk '/Passed/ {p += $2} /Failed/ {f += $2} END {print p " passed, " f " failed"}'

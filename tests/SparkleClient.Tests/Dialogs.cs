@@ -1,0 +1,32 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+
+namespace SparkleClient.Tests
+{
+    /// <summary>Answers the modal dialogs a job opens, as a person at the till would.</summary>
+    static class Dialogs
+    {
+        /// <summary>Runs job; whenever a form whose text is title opens, answer(form) is called on its thread.</summary>
+        public static T Answer<T>(string title, Action<Form> answer, Func<T> job)
+        {
+            bool done = false;
+            var watcher = new Thread(() =>
+            {
+                while (!Volatile.Read(ref done))
+                {
+                    Thread.Sleep(200);
+                    foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                        if (form.Visible && form.Text == title)
+                            try { form.Invoke(new Action(() => answer(form))); } catch (Exception) { }
+                }
+            }) { IsBackground = true };
+            watcher.Start();
+            try { return job(); } finally { Volatile.Write(ref done, true); }
+        }
+
+        public static void Answer(string title, Action<Form> answer, Action job) =>
+            Answer<object>(title, answer, () => { job(); return null; });
+    }
+}
