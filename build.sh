@@ -2,10 +2,14 @@
 # Installs what the suite needs here (Debian packages), builds everything into bin/ and runs all tests.
 set -eo pipefail
 cd "$(dirname "$0")"
-packages="mono-complete libgdiplus xvfb socat xdg-utils"
+packages="mono-complete libgdiplus xvfb socat xdg-utils cups printer-driver-cups-pdf poppler-utils fonts-dejavu-core"
 if ! dpkg -s $packages >/dev/null 2>&1; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $packages >/dev/null
 fi
+# The printer's stand-in: CUPS with cups-pdf as the default queue PDF; each job lands as a PDF in ~/PDF.
+pgrep -x cupsd >/dev/null || cupsd
+lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -E -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
+lpadmin -d PDF
 dotnet build SparkleClient.sln -nologo -v q
 xvfb-run -a dotnet test SparkleClient.sln --no-build -nologo 2>&1 | tee /tmp/sparkle-test.log
 # One closing line for CI: N passed, N failed

@@ -39,6 +39,13 @@ namespace SparkleGutscheinPrint3
                 }
             }
 
+            // A font that is neither a loaded font file nor an installed family prints the list of usable fonts instead.
+            if ((config.regularFontFamily == null && !fontExists(config.Font)) || (config.boldFontFamily == null && !fontExists(config.BoldFont)))
+            {
+                new FontList().print();
+                return;
+            }
+
             printMe();
         }
 

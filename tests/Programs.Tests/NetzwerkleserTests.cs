@@ -20,13 +20,14 @@ namespace Programs.Tests
                 leser.WaitFor("Connected to IP 127.0.0.1:" + port);
                 first.GetStream().Write(Encoding.ASCII.GetBytes("4711\r"));
                 leser.WaitFor("4711");
+                // start() returns to the read loop after its one-second connect check, or after a retry's 30 s wait.
+                leser.Type("getippt");
+                leser.WaitFor("getippt", seconds: 45);
             }
             leser.WaitFor("Disconnect from IP 127.0.0.1:" + port);
             using (var second = peer.AcceptTcpClient())
                 leser.WaitFor("Connected to IP 127.0.0.1:" + port, count: 2);
 
-            leser.Type("getippt");
-            leser.WaitFor("getippt");
             peer.Stop();
         }
     }

@@ -1,8 +1,6 @@
 using System.IO;
 using System.IO.Compression;
-using System.Net;
 using System.Threading;
-using System.Threading.Tasks;
 using Xunit;
 
 namespace Programs.Tests
@@ -26,30 +24,7 @@ namespace Programs.Tests
         Run Updater(string args) =>
             new Run("mono", "SparkleClientUpdater.exe " + args, shipped, Path.Combine(Run.Root, "stubs"));
 
-        /// <summary>Serves www/ over HTTP on a free port of 127.0.0.1, as python's http.server would.</summary>
-        string Serve()
-        {
-            var listener = new HttpListener();
-            var free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            free.Start();
-            int port = ((IPEndPoint)free.LocalEndpoint).Port;
-            free.Stop();
-            string prefix = $"http://127.0.0.1:{port}/";
-            listener.Prefixes.Add(prefix);
-            listener.Start();
-            Task.Run(() =>
-            {
-                while (listener.IsListening)
-                {
-                    var context = listener.GetContext();
-                    string file = Path.Combine(root, "www", context.Request.Url.AbsolutePath.TrimStart('/'));
-                    if (File.Exists(file)) context.Response.OutputStream.Write(File.ReadAllBytes(file));
-                    else context.Response.StatusCode = 404;
-                    context.Response.Close();
-                }
-            });
-            return prefix.TrimEnd('/');
-        }
+        string Serve() => new SparkleClient.Tests.StaticServer(Path.Combine(root, "www")).Url;
 
         [Fact]
         public void Check_prints_1_only_for_a_newer_server_version_and_0_when_unreachable()

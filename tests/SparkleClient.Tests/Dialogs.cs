@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -19,12 +20,19 @@ namespace SparkleClient.Tests
                     Thread.Sleep(200);
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
                         if (form.Visible && form.Text == title)
-                            try { form.Invoke(new Action(() => answer(form))); } catch (Exception) { }
+                            form.Invoke(new Action(() =>
+                            {
+                                try { answer(form); } finally { if (form.Visible) form.Close(); }
+                            }));
                 }
             }) { IsBackground = true };
             watcher.Start();
             try { return job(); } finally { Volatile.Write(ref done, true); }
         }
+
+        /// <summary>The text of a message box (Mono's message box draws it, so it is no control).</summary>
+        public static string Message(Form box) =>
+            (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
 
         public static void Answer(string title, Action<Form> answer, Action job) =>
             Answer<object>(title, answer, () => { job(); return null; });
