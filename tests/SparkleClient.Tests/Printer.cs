@@ -16,7 +16,10 @@ namespace SparkleClient.Tests
         static readonly string output = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
 
         /// <summary>Runs job and returns the text (pdftotext) of each page it printed, in order.</summary>
-        public static string[] Pages(Action job)
+        public static string[] Pages(Action job) => Jobs(job).SelectMany(PageTexts).ToArray();
+
+        /// <summary>Runs job and returns the PDFs it printed, in order.</summary>
+        public static string[] Jobs(Action job)
         {
             Directory.CreateDirectory(output);
             var before = Directory.GetFiles(output);
@@ -29,12 +32,23 @@ namespace SparkleClient.Tests
                 if (printed != null && now.Length == printed.Length && now.Length > 0) break;
                 printed = now;
             }
-            return printed.OrderBy(File.GetLastWriteTimeUtc).SelectMany(pdf => Text(pdf).Split('\f').Reverse().Skip(1).Reverse()).ToArray();
+            return printed.OrderBy(File.GetLastWriteTimeUtc).ToArray();
         }
 
-        static string Text(string pdf)
+        public static string[] PageTexts(string pdf) => Tool("pdftotext", "-layout \"" + pdf + "\" -").Split('\f').Reverse().Skip(1).Reverse().ToArray();
+
+        /// <summary>How many pixels of a page, rendered grey at 20 dpi, are dark.</summary>
+        public static int DarkPixels(string pdf, int page)
         {
-            var info = new ProcessStartInfo("pdftotext", "-layout \"" + pdf + "\" -") { RedirectStandardOutput = true, UseShellExecute = false };
+            string pgm = Tool("pdftoppm", $"-gray -r 20 -f {page} -l {page} \"{pdf}\"", latin1: true);
+            string[] header = pgm.Split(new[] { '\n' }, 4); // P5, size, maximum, pixels
+            return header[3].Count(c => c < 128);
+        }
+
+        static string Tool(string file, string args, bool latin1 = false)
+        {
+            var info = new ProcessStartInfo(file, args) { RedirectStandardOutput = true, UseShellExecute = false };
+            if (latin1) info.StandardOutputEncoding = System.Text.Encoding.GetEncoding("iso-8859-1");
             using (var p = Process.Start(info)) return p.StandardOutput.ReadToEnd();
         }
     }
