@@ -303,6 +303,7 @@ namespace SparkleClient
             
             if (result == DialogResult.Yes) {
                 updateRequested = true;
+                this.Close(); // Mono's Application.Exit closes no form, so FormClosed would not start the update
                 Application.Exit();
             }
         }

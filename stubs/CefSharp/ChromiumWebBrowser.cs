@@ -41,7 +41,7 @@ namespace CefSharp.WinForms
         {
             Address = url;
             Invalidate();
-            new Thread(ReportLoaded).Start();
+            new Thread(ReportLoaded) { IsBackground = true }.Start();
         }
 
         public void ExecuteJavaScriptAsync(string code, string scriptUrl = "about:blank", int startLine = 1)
@@ -72,7 +72,7 @@ namespace CefSharp.WinForms
                 IsBrowserInitialized = true;
                 IsBrowserInitializedChanged?.Invoke(this, EventArgs.Empty);
                 ReportLoaded();
-            }).Start();
+            }) { IsBackground = true }.Start();
         }
 
         private void ReportLoaded()

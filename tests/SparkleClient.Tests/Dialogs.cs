@@ -15,19 +15,26 @@ namespace SparkleClient.Tests
             bool done = false;
             var watcher = new Thread(() =>
             {
-                while (!Volatile.Read(ref done))
+                while (true)
                 {
                     Thread.Sleep(200);
+                    if (Volatile.Read(ref done)) return;
                     foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                    {
                         if (form.Visible && form.Text == title)
-                            form.Invoke(new Action(() =>
+                            try
                             {
-                                try { answer(form); } finally { if (form.Visible) form.Close(); }
-                            }));
+                                form.Invoke(new Action(() =>
+                                {
+                                    try { answer(form); } finally { if (form.Visible) form.Close(); }
+                                }));
+                            }
+                            catch (Exception) { } // closed meanwhile
+                    }
                 }
             }) { IsBackground = true };
             watcher.Start();
-            try { return job(); } finally { Volatile.Write(ref done, true); }
+            try { return job(); } finally { Volatile.Write(ref done, true); watcher.Join(5000); }
         }
 
         /// <summary>The text of a message box (Mono's message box draws it, so it is no control).</summary>

@@ -35,7 +35,11 @@ namespace SparkleClient.Tests
             return printed.OrderBy(File.GetLastWriteTimeUtc).ToArray();
         }
 
-        public static string[] PageTexts(string pdf) => Tool("pdftotext", "-layout \"" + pdf + "\" -").Split('\f').Reverse().Skip(1).Reverse().ToArray();
+        public static string[] PageTexts(string pdf)
+        {
+            string[] pages = Tool("pdftotext", "-layout \"" + pdf + "\" -").Split('\f'); // each page ends with a form feed
+            return pages.Take(pages.Length - 1).ToArray();
+        }
 
         /// <summary>How many pixels of a page, rendered grey at 20 dpi, are dark.</summary>
         public static int DarkPixels(string pdf, int page)
