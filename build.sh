@@ -8,6 +8,7 @@ if ! dpkg -s $packages >/dev/null 2>&1; then
 fi
 # The printer's stand-in: CUPS with cups-pdf as the default queue PDF; each job lands as a PDF in ~/PDF.
 pgrep -x cupsd >/dev/null || cupsd
+for i in $(seq 20); do lpstat -r >/dev/null 2>&1 && break; sleep 0.5; done
 lpstat -p PDF >/dev/null 2>&1 || lpadmin -p PDF -v cups-pdf:/ -E -m lsb/usr/cups-pdf/CUPS-PDF_opt.ppd 2>/dev/null
 lpadmin -d PDF
 dotnet build SparkleClient.sln -nologo -v q
