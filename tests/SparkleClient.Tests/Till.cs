@@ -13,7 +13,7 @@ namespace SparkleClient.Tests
 {
     /// <summary>
     /// The till as Program starts it, in a folder of its own: Cef initialised (its console on port 1337),
-    /// MainInterface on a UI thread of its own, and a static web server on 127.0.0.1 as the server.
+    /// MainInterface on the tests' one UI thread, and a static web server on 127.0.0.1 as the server.
     /// </summary>
     class Till : InFolder
     {
@@ -49,7 +49,7 @@ namespace SparkleClient.Tests
             var started = new ManualResetEventSlim();
             windows.Add(() =>
             {
-                // A fresh context, as a new process has: the update check continues on it.
+                // A fresh context for each till, as a new process has.
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
                 Window = new MainInterface(new string[0]);
                 started.Set();
