@@ -2,7 +2,7 @@
 # Installs what the suite needs here (Debian packages), builds everything into bin/ and runs all tests.
 set -eo pipefail
 cd "$(dirname "$0")"
-packages="mono-complete libgdiplus xvfb socat xdg-utils cups printer-driver-cups-pdf poppler-utils fonts-dejavu-core openbox gcc"
+packages="mono-complete libgdiplus xvfb socat xdg-utils cups printer-driver-cups-pdf poppler-utils fonts-dejavu-core openbox gcc netcat-openbsd"
 if ! dpkg -s $packages >/dev/null 2>&1; then
   apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $packages >/dev/null
 fi
