@@ -132,10 +132,13 @@ namespace SparkleClientUpdater
 
         private void wc_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            extractUpdate();
-            Console.ReadKey(); 
             if (e.Error != null)
                 Console.WriteLine(e.Error.Message);
+            else
+                extractUpdate();
+            Console.ReadKey(); 
+            // downloadUpdate waits on the object handed to DownloadFileAsync
+            lock (e.UserState) Monitor.Pulse(e.UserState);
         }
 
         private void extractUpdate()
@@ -209,15 +212,21 @@ namespace SparkleClientUpdater
                   currenSettings = File.ReadAllText(iniFilePath);
                   File.Delete(iniFilePath);
               }
-              Console.WriteLine("Dateien werden komprimiert... ");
-              ZipFile.CreateFromDirectory(targetDir, zipFilename, CompressionLevel.Optimal ,false);
-              Console.WriteLine("");
-              Console.WriteLine("");
-              Console.WriteLine(zipFilename +" erstellt.");
-              File.WriteAllText(Path.Combine(updatePath, "version.txt"), version);
-              // restore currentSettings
-              if (currenSettings!=null)
-                File.WriteAllText(iniFilePath, currenSettings);
+              try
+              {
+                  Console.WriteLine("Dateien werden komprimiert... ");
+                  ZipFile.CreateFromDirectory(targetDir, zipFilename, CompressionLevel.Optimal ,false);
+                  Console.WriteLine("");
+                  Console.WriteLine("");
+                  Console.WriteLine(zipFilename +" erstellt.");
+                  File.WriteAllText(Path.Combine(updatePath, "version.txt"), version);
+              }
+              finally
+              {
+                  // restore currentSettings
+                  if (currenSettings!=null)
+                    File.WriteAllText(iniFilePath, currenSettings);
+              }
 
               Process.Start(updatePath);
               Console.ReadKey();
@@ -257,7 +266,7 @@ namespace SparkleClientUpdater
         {
             var baseFile = Path.Combine(Application.StartupPath, fileName);
             var currentFile = new FileInfo(baseFile);
-            var returnPath = baseFile;
+            var returnPath = Application.StartupPath;
             while (!(currentFile.Exists))
             {
                 if (currentFile.Directory.Parent == null) return null;

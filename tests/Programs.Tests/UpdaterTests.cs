@@ -60,11 +60,19 @@ namespace Programs.Tests
         [Fact]
         public void Update_downloads_extracts_and_copies_over_the_folder_keeping_the_ini()
         {
+            string url = Serve();
+            using (var missing = Updater(url + " update"))
+            {
+                // No archive on the server: the error is printed, nothing extracted, and the updater ends.
+                missing.Type("");
+                Assert.Equal(0, missing.Exit());
+                Assert.StartsWith("The remote server returned an error: (404)", missing.Output);
+            }
             string build = Directory.CreateDirectory(Path.Combine(root, "build")).FullName;
             File.WriteAllText(Path.Combine(build, "neu.txt"), "2.0");
             File.WriteAllText(Path.Combine(build, "SparkleClient.ini"), "server=fremd");
             ZipFile.CreateFromDirectory(build, Path.Combine(server, "SparkleClient.zip"));
-            using var update = Updater(Serve() + " update");
+            using var update = Updater(url + " update");
             Assert.Equal(0, update.Exit());
             Assert.Contains("100% ", update.Output);
             for (int i = 0; i < 50 && !File.Exists(Path.Combine(shipped, "neu.txt")); i++) Thread.Sleep(100);
