@@ -110,11 +110,12 @@ namespace Netzwerkleser
                 }
                 
 
-                // Retries recurse into start(); reconnectCountdown is never reset, so at most 11
-                // attempts (0 through 10) occur over the object's life, each after a 30-second
-                // wait.
+                // Retries recurse into start(); reconnectCountdown is reset on each connect, so at
+                // most 11 attempts (0 through 10) follow one another, each after a 30-second wait.
+                // The failed socket is closed first, so a late connect cannot use it.
                 if (!client.Connected && client.Available != 1 && reconnectCountdown <= reconnectCountdownMax)
                 {
+                    client.Close();
                     reconnectCountdown++;
                     log("Versuche neu zu verbinden. Versuch: " + reconnectCountdown + "/"+ reconnectCountdownMax);
                     log("Warte vorher " + reconnectCountdownWaittime + " Sekunden.");
@@ -124,7 +125,7 @@ namespace Netzwerkleser
                 }
                 else if (reconnectCountdown > reconnectCountdownMax)
                 {
-                    client.Shutdown(SocketShutdown.Both);
+                    if (client.Connected) client.Shutdown(SocketShutdown.Both);
                     client.Close();
                 }
             }
@@ -147,6 +148,7 @@ namespace Netzwerkleser
                 if (sock.Connected)
                 {
                     log("Connected");
+                    reconnectCountdown = 0;
                     if (this.onConnectCallback != null)
                     {
                         onConnectCallback("Connected to IP " + this.ip + ":" + this.port);
@@ -206,7 +208,8 @@ namespace Netzwerkleser
             }
             catch (Exception)
             {
-                sock.Shutdown(SocketShutdown.Both);
+                // A reset connection is no longer connected and cannot be shut down.
+                if (sock.Connected) sock.Shutdown(SocketShutdown.Both);
                 sock.Close();
                 if (this.onDisconnectCallback != null)
                 {

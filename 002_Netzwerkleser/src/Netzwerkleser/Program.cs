@@ -23,7 +23,9 @@ namespace Netzwerkleser
             // typed line.
             while (true)
             {
-                String s =  Console.ReadLine().ToString();
+                String s =  Console.ReadLine();
+                // Without standard input the callbacks go on.
+                if (s == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
                 Console.WriteLine("");
                 Console.WriteLine(s);
             }
