@@ -20,10 +20,18 @@ namespace TSSRead
             }
             Console.Write("Bitte Comport auswählen: ");
             string Port = Console.ReadLine();
+            int index;
+            if (!int.TryParse(Port, out index) || index < 0 || index >= ports.Length)
+            {
+                Console.WriteLine("Kein Comport mit dieser Nummer.");
+                return;
+            }
             // set port
-            tss.setPort(ports[Convert.ToInt32(Port)]);
+            tss.setPort(ports[index]);
             // set callback
             tss.setCallback(logme);
+            // a port that cannot be opened is reported through the log
+            tss.setLogCallback(logme);
             // start listening on comport
             tss.start();
             // Keeps the process alive so the background DataReceived handler can keep firing until

@@ -9,6 +9,8 @@ namespace TSSRead
         private string Port = "";
         private Action<string> callbackEpc;
         private Action<string> callbackLog;
+        // hex of a frame begun in an earlier event
+        private string pending = "";
 
         // get available comports
         public string[] getPort()
@@ -83,11 +85,14 @@ namespace TSSRead
             }
             // read available bytes
             byte[] ByteData = new byte[bytes];
-            // One event may deliver a partial or several frames; only what is buffered now is
-            // processed.
+            // One event may deliver a partial or several frames; a partial frame is kept and joined
+            // with the next event's bytes, unless those begin a new frame.
             comport.Read(ByteData, 0, bytes);
             // convert bytes to hex string
             string hexString = ByteToHexString(ByteData);
+            if (!hexString.StartsWith("5500F10000120080")) hexString = pending + hexString;
+            // a frame with a 16-byte EPC is 52 characters long
+            pending = hexString.Length < 52 ? hexString : "";
             if(hexString == "")
             {
                 return;
@@ -113,6 +118,7 @@ namespace TSSRead
             writeLog("Daten substr: " + hexString);
 
             // write into callback
+            pending = "";
             callbackEpc?.Invoke(hexString);
         }
 

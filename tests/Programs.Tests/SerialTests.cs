@@ -42,6 +42,14 @@ namespace Programs.Tests
             Assert.True(epcs.TryTake(out var epc16, 5000));
             Assert.Equal("E2000017221101261810AABBCCDDEEFF", epc16);
 
+            // A frame split across two reads is joined.
+            byte[] split = Frame("E20000172211012618104A3B");
+            pty.Send(split[..10]);
+            Thread.Sleep(300);
+            pty.Send(split[10..]);
+            Assert.True(epcs.TryTake(out var joined, 5000));
+            Assert.Equal("E20000172211012618104A3B", joined);
+
             // Too short, a wrong length, or no frame at all: nothing is reported.
             pty.Send(Frame("E200"));
             Thread.Sleep(300);
