@@ -41,8 +41,8 @@ namespace SparkleGutscheinPrint3
                 {
                     if (downloadFont(Font)) {
                         loadFonts();
+                        return;
                     }
-                    return;
                 }
             }
 
@@ -68,7 +68,7 @@ namespace SparkleGutscheinPrint3
 
         private bool downloadFont(string filename) {
             SparkleClientConfig sparkleClientConfig = new SparkleClientConfig();
-            WebClient webClient = new WebClient();
+            using WebClient webClient = new WebClient();
             string uri = sparkleClientConfig.protokoll + sparkleClientConfig.server + "/SparkleClientInstaller/" + filename;
             string baseDirectory = Directory.GetCurrentDirectory();
             string filePath = Path.Combine(baseDirectory, filename);

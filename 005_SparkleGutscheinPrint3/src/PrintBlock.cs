@@ -81,9 +81,10 @@ namespace SparkleGutscheinPrint3
             {
                 int numLines = getNumLines(text, font, size);
 
-                while (getNumLines(text, font, size) > maxLines && fontSize > 0)
+                while (getNumLines(text, font, size) > maxLines && fontSize > 1)
                 {
                     fontSize--;
+                    font.Dispose();
                     font = makeFont(bold, fontSize);
                 }
             }
@@ -91,14 +92,16 @@ namespace SparkleGutscheinPrint3
 
                 float maxHeight = maxBottomY - point.Y;
 
-                while (page.graphics.MeasureString(text, font, size).Height > (maxHeight) && fontSize != 0)
+                while (page.graphics.MeasureString(text, font, size).Height > (maxHeight) && fontSize > 1)
                 {
                     fontSize--;
+                    font.Dispose();
                     font = makeFont(bold, fontSize);
                 }
             }
 
             page.DrawString(text, font, rect);
+            font.Dispose();
 
             if(marginBottom != 0) page.currentY += marginBottom;
         }
@@ -150,7 +153,7 @@ namespace SparkleGutscheinPrint3
         {
             try
             {
-                var barcodeImage = Code128Rendering.MakeBarcodeImage(text, 1, Boolean.Parse("false"));
+                using var barcodeImage = Code128Rendering.MakeBarcodeImage(text, 1, Boolean.Parse("false"));
                 float ppmm = page.graphics.DpiX / barcodeImage.HorizontalResolution;
 
                 int bcWidth;
@@ -167,10 +170,10 @@ namespace SparkleGutscheinPrint3
                     bcHeight = (int)Math.Round(barcodeImage.Height * ppmm);
                 }
 
-                Bitmap final = new Bitmap(bcWidth, bcHeight + (int)(10 * ppmm));
+                using Bitmap final = new Bitmap(bcWidth, bcHeight + (int)(10 * ppmm));
                 final.SetResolution(page.graphics.DpiX, page.graphics.DpiY);
 
-                Font font = new Font("Arial", 10 * ppmm, GraphicsUnit.Pixel);
+                using Font font = new Font("Arial", 10 * ppmm, GraphicsUnit.Pixel);
                 using (Graphics gfx = Graphics.FromImage(final))
                 {
                     float[][] colorMatrixElements = {
@@ -180,7 +183,7 @@ namespace SparkleGutscheinPrint3
                        new float[] {0,  0,  0,  1, 0},
                        new float[] {-1, -1, -1, 0, 1}
                     };
-                    var ia = new System.Drawing.Imaging.ImageAttributes();
+                    using var ia = new System.Drawing.Imaging.ImageAttributes();
                     ia.SetColorMatrix(new System.Drawing.Imaging.ColorMatrix(colorMatrixElements));
                     gfx.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
 
@@ -201,8 +204,9 @@ namespace SparkleGutscheinPrint3
 
                 page.DrawImage(final, addX(x), addY(y));
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                PrintGutschein.showError(ex.Message);
             }
         }
 
@@ -212,7 +216,8 @@ namespace SparkleGutscheinPrint3
             if (anzahl > 1)
             {
                 string ekaestchen = new string('q', anzahl);
-                page.DrawString(ekaestchen, new Font("wingdings", fontSize), addX(x), addY(y), new StringFormat());
+                using (var font = new Font("wingdings", fontSize))
+                    page.DrawString(ekaestchen, font, addX(x), addY(y), new StringFormat());
             }
         }
 

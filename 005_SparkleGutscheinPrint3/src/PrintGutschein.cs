@@ -92,15 +92,16 @@ namespace SparkleGutscheinPrint3
         private void pd_PrintPage(object sender, PrintPageEventArgs ev)
         {
             page = new Page(ev.Graphics);
-            page.PrintareaOffsetX = ev.PageSettings.PrintableArea.Left * 0.256f;
-            page.PrintareaOffsetY = ev.PageSettings.PrintableArea.Top * 0.256f;
+            page.PrintareaOffsetX = ev.PageSettings.PrintableArea.Left * 0.254f;
+            page.PrintareaOffsetY = ev.PageSettings.PrintableArea.Top * 0.254f;
             ev.Graphics.PageUnit = GraphicsUnit.Millimeter;
 
             PrintBlock.setPage(page); 
 
             if (config.drawFrame)
             {
-                ev.Graphics.DrawRectangle(new System.Drawing.Pen(System.Drawing.Brushes.Black, 0.2f), config.X_offset, config.Y_offset, config.Paper_Width, config.Paper_Height);
+                using (var pen = new System.Drawing.Pen(System.Drawing.Brushes.Black, 0.2f))
+                    ev.Graphics.DrawRectangle(pen, config.X_offset, config.Y_offset, config.Paper_Width, config.Paper_Height);
             }
 
             foreach (PrintBlock block in blocks)
