@@ -29,6 +29,7 @@ namespace SparkleClient
                 TSSRead.TSS tss = new TSSRead.TSS();
                 tss.setPort(config.TSSComPort);
                 tss.setCallback(new Action<string>(handleCodeInput));
+                tss.setLogCallback(new Action<string>(Logger.info));
                 tss.start();
             }
             if (!String.IsNullOrEmpty(config.NetzwerkleserPort) && !String.IsNullOrEmpty(config.NetzwerkleserIP))  // läuft im Hintergrund, funkt also nicht auch mit kundendisplay, ist unabhängig davon
@@ -46,11 +47,12 @@ namespace SparkleClient
                     serialConnection.setPort(config.ComPort);
                     serialConnection.setBaud(Convert.ToInt32(config.ComBaud));
                     serialConnection.registerOnDataCallback(new Action<string>(handleCodeInput));
+                    serialConnection.registerOnLogCallback(new Action<string>(Logger.error));
                     serialConnection.start();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    Logger.error("Scanner: " + ex.Message);
                 }
             }
 
@@ -61,11 +63,12 @@ namespace SparkleClient
                     paperNearEndComPort = new Connector();
                     paperNearEndComPort.setPort(config.paperNearEndComPort);
                     paperNearEndComPort.registerOnDataCallback(new Action<string>(paperNearEndCallback));
+                    paperNearEndComPort.registerOnLogCallback(new Action<string>(Logger.error));
                     paperNearEndComPort.start();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    Logger.error("Papiersensor: " + ex.Message);
                 }
             }
             browser.JavascriptObjectRepository.Register("bridgeToNative", this, isAsync: true, options: BindingOptions.DefaultBinder);
@@ -98,10 +101,12 @@ namespace SparkleClient
         public void prepareHandleCodeInput(string code)
         {
             tempCodeInput += code;
-            if (tempCodeInput.Contains("\r"))
+            // each code ends at a carriage return; a line feed around it belongs to no code
+            while (tempCodeInput.Contains("\r"))
             {
-                browser.GetBrowser().MainFrame.ExecuteJavaScriptAsync(String.Format("handleCodeInput({0});", JsonConvert.SerializeObject(tempCodeInput.Replace("\r", ""))));
-                tempCodeInput = "";
+                int end = tempCodeInput.IndexOf("\r");
+                browser.GetBrowser().MainFrame.ExecuteJavaScriptAsync(String.Format("handleCodeInput({0});", JsonConvert.SerializeObject(tempCodeInput.Substring(0, end).Trim('\n'))));
+                tempCodeInput = tempCodeInput.Substring(end + 1);
             }
         }
 
@@ -167,6 +172,7 @@ namespace SparkleClient
 
         public void callFunctionKundendisplay(string func, string jsonArg)
         {
+            if (kundenDisplay == null) return;
             kundenDisplay.browser.ExecuteScriptAsync(String.Format("{0}({1});", func, jsonArg));
         }
 
@@ -214,6 +220,7 @@ namespace SparkleClient
             using (System.Net.WebClient Client = new System.Net.WebClient())
                 Client.DownloadFile(uri, path);
             PDFPrint.Print.FromFile(path, config, 1);
+            File.Delete(path);
         }
     }
 }

@@ -213,16 +213,17 @@ namespace SparkleClient
             JSBridge jsb = new JSBridge(browser, config, kundenDisplay);
 
             // The local receipt server starts only when a receipt printer is configured. If it
-            // fails to start, bdruckServer stays null and the till runs without it. Closing the
-            // form tolerates that null.
+            // fails to start, the error is logged, bdruckServer stays null and the till runs
+            // without it. Closing the form tolerates that null.
             if (config.bondrucker != "")
             {
                 try
                 {
                     bdruckServer = new BondruckServer(new Action<string>(jsb.printBon), 11000);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    Logger.error("Bondruck: " + ex.Message);
                 }
             }
 

@@ -130,6 +130,8 @@ namespace SparkleClient
             ClosePrinter(hPrinter);
 
             Marshal.FreeHGlobal(pBbytes);
+            // the caller learns of a receipt the spooler did not take
+            if (dwCount != text.Length) throw new Exception("Bondrucker " + printerNameOrAddress + ": " + dwCount + " von " + text.Length + " Bytes gedruckt");
         }
     }
 }
