@@ -84,7 +84,7 @@ namespace Comleser {
             // is open.
             try {
                 client = new SerialPort(port, baud, parity);
-                client.DataReceived += new SerialDataReceivedEventHandler(myCallback);
+                client.DataReceived += new SerialDataReceivedEventHandler(port_DataReceived);
                 client.Open();
             } catch (Exception ex) {
                 log(ex.ToString());
@@ -94,7 +94,7 @@ namespace Comleser {
         /// <summary>
         /// Runs on a SerialPort worker thread, not the caller's thread.
         /// </summary>
-        private void myCallback(object sender, SerialDataReceivedEventArgs e) {
+        private void port_DataReceived(object sender, SerialDataReceivedEventArgs e) {
             try {
                 // ReadExisting returns whatever text is buffered, so one chunk may split or join
                 // device messages.

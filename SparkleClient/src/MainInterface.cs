@@ -117,8 +117,8 @@ namespace SparkleClient
                 kundenDisplay.Location = kundendisplay.WorkingArea.Location;
 
                 // Differing per-monitor DPI only produces a warning; startup continues.
-                int hauptDpi = DpiUtils.GetPerMonitorDpiForControl(kundenDisplay);
-                int kundenDpi = DpiUtils.GetPerMonitorDpiForControl(this);
+                int hauptDpi = DpiUtils.GetPerMonitorDpiForControl(this);
+                int kundenDpi = DpiUtils.GetPerMonitorDpiForControl(kundenDisplay);
                 if (hauptDpi != kundenDpi)
                 {
                     MessageBox.Show(this,"Bitte Skalierung von Kundendisplay und Haupt-Bildschirm angleichen");

@@ -101,8 +101,8 @@ namespace SparkleClient
             IntPtr hPrinter = new IntPtr(0);
             // WritePrinter takes an unmanaged pointer, so the bytes are copied to the global heap
             // and freed at the end.
-            IntPtr pBbytes = Marshal.AllocHGlobal(text.Length);
-            Marshal.Copy(text, 0, pBbytes, text.Length);
+            IntPtr pBytes = Marshal.AllocHGlobal(text.Length);
+            Marshal.Copy(text, 0, pBytes, text.Length);
 
             UInt32 dwCount = 0;
 
@@ -118,7 +118,7 @@ namespace SparkleClient
             StartPagePrinter(hPrinter);
 
             try {
-                WritePrinter(hPrinter, pBbytes, (UInt32)text.Length, out dwCount);
+                WritePrinter(hPrinter, pBytes, (UInt32)text.Length, out dwCount);
             }
             catch (Exception e)
             {
@@ -129,7 +129,7 @@ namespace SparkleClient
             EndDocPrinter(hPrinter);
             ClosePrinter(hPrinter);
 
-            Marshal.FreeHGlobal(pBbytes);
+            Marshal.FreeHGlobal(pBytes);
             // the caller learns of a receipt the spooler did not take
             if (dwCount != text.Length) throw new Exception("Bondrucker " + printerNameOrAddress + ": " + dwCount + " von " + text.Length + " Bytes gedruckt");
         }

@@ -22,8 +22,8 @@ namespace SparkleClientUpdater
 
             if (args.Length < 1)
             {
-                DialogResult result2 = MessageBox.Show("Update/Installer erzeugen?", "SparkleClientUpdater", MessageBoxButtons.YesNo);
-                if (result2 == DialogResult.Yes)
+                DialogResult result = MessageBox.Show("Update/Installer erzeugen?", "SparkleClientUpdater", MessageBoxButtons.YesNo);
+                if (result == DialogResult.Yes)
                 {
 
                     createUpdateFile();
@@ -206,10 +206,10 @@ namespace SparkleClientUpdater
               var iniFilePath = Path.Combine(targetDir, "SparkleClient.ini");
 
               // remove ini before create because we dont want default ini to update
-              String currenSettings = null;
+              String currentSettings = null;
               if (File.Exists(iniFilePath))
               {
-                  currenSettings = File.ReadAllText(iniFilePath);
+                  currentSettings = File.ReadAllText(iniFilePath);
                   File.Delete(iniFilePath);
               }
               try
@@ -224,8 +224,8 @@ namespace SparkleClientUpdater
               finally
               {
                   // restore currentSettings
-                  if (currenSettings!=null)
-                    File.WriteAllText(iniFilePath, currenSettings);
+                  if (currentSettings!=null)
+                    File.WriteAllText(iniFilePath, currentSettings);
               }
 
               Process.Start(updatePath);

@@ -18,16 +18,16 @@ namespace SparkleGutscheinPrint3
 
         public PrintGutschein(string argument)
         {
-            JObject rss = JObject.Parse(argument);
-            config = JsonConvert.DeserializeObject<Config>(rss["config"].ToString());
+            JObject json = JObject.Parse(argument);
+            config = JsonConvert.DeserializeObject<Config>(json["config"].ToString());
             config.loadFonts();
 
             PrintBlock.setConfig(config);
 
-            IList<JToken> results = rss["blocks"].Children().ToList();
+            IList<JToken> results = json["blocks"].Children().ToList();
             blocks = new List<PrintBlock>();
 
-            foreach (JToken result in rss["blocks"].Children().ToList())
+            foreach (JToken result in json["blocks"].Children().ToList())
             {
                 try
                 {

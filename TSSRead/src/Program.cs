@@ -19,9 +19,9 @@ namespace TSSRead
                 i++;
             }
             Console.Write("Bitte Comport auswählen: ");
-            string Port = Console.ReadLine();
+            string input = Console.ReadLine();
             int index;
-            if (!int.TryParse(Port, out index) || index < 0 || index >= ports.Length)
+            if (!int.TryParse(input, out index) || index < 0 || index >= ports.Length)
             {
                 Console.WriteLine("Kein Comport mit dieser Nummer.");
                 return;

@@ -153,7 +153,7 @@ namespace Netzwerkleser
                     {
                         onConnectCallback("Connected to IP " + this.ip + ":" + this.port);
                     }
-                    SetupRecieveCallback(sock);
+                    SetupReceiveCallback(sock);
                 }
                 
             }
@@ -166,35 +166,35 @@ namespace Netzwerkleser
         /// Arms one receive into the shared buffer; callers re-arm only after the previous data was
         /// handled, so the buffer is not overwritten mid-read.
         /// </summary>
-        public void SetupRecieveCallback(Socket sock)
+        public void SetupReceiveCallback(Socket sock)
         {
             try
             {
-                AsyncCallback recieveData = new AsyncCallback(myCallback);
+                AsyncCallback receiveData = new AsyncCallback(ReceiveCallBack);
                 
-                sock.BeginReceive(m_byBuff, 0, m_byBuff.Length, SocketFlags.None, recieveData, sock);
+                sock.BeginReceive(m_byBuff, 0, m_byBuff.Length, SocketFlags.None, receiveData, sock);
             }
             catch (Exception e)
             {
                 throw new Exception(e.ToString());
             }
         }
-        void myCallback(IAsyncResult ar)
+        void ReceiveCallBack(IAsyncResult ar)
         {
             Socket sock = (Socket) ar.AsyncState;
             try
             {
-                int recieved = 0;
-                recieved = sock.EndReceive(ar);
+                int received = 0;
+                received = sock.EndReceive(ar);
                 // Zero bytes means the peer closed the connection, so the socket is closed and a
                 // reconnect begins.
-                if (recieved > 0)
+                if (received > 0)
                 {
-                    string data = Encoding.ASCII.GetString(m_byBuff, 0, recieved);
+                    string data = Encoding.ASCII.GetString(m_byBuff, 0, received);
                     onDataCallback(data);
                     // Re-armed after the data callback so the next read starts only once the
                     // current text is consumed.
-                    SetupRecieveCallback(sock);
+                    SetupReceiveCallback(sock);
                 }
                 else { 
                     sock.Shutdown(SocketShutdown.Both);
