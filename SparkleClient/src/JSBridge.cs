@@ -142,7 +142,7 @@ namespace SparkleClient
                 Form.ActiveForm.Invoke(new Action(() =>
                     {
                         SettingsDialog form = new SettingsDialog();
-                        DialogResult result = form.ShowDialog();
+                        form.ShowDialog();
                     }));
             }).Start();
         }

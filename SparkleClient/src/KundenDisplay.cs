@@ -68,7 +68,7 @@ namespace SparkleClient
         /// </summary>
         public void setIdle()
         {
-            browser.GetBrowser().MainFrame.ExecuteJavaScriptAsync(String.Format("kundenDisplay.setIdle();"),"about:blank",1);
+            browser.GetBrowser().MainFrame.ExecuteJavaScriptAsync("kundenDisplay.setIdle();","about:blank",1);
         }
     }
 }

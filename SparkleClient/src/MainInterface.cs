@@ -129,14 +129,7 @@ namespace SparkleClient
             // check runs.
             if (config.server == "")
             {
-                if (config.server == "")
-                {
-                    showSettingsDialog();
-                }
-                else
-                {
-                    startBrowser();
-                }
+                showSettingsDialog();
             }
             else { 
                 startBrowser();

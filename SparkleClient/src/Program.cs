@@ -47,7 +47,7 @@ namespace SparkleClient
 
             // The resolution comes from the primary screen, not from the configured hauptdisplay.
             Screen hauptDisplay = Screen.AllScreens.Where(s => s.Primary).Single();
-            cefSettings.UserAgent = "SparkleClient/"+version+" ("+string.Join(",",userAgentParams)+") Chromium/"+Cef.ChromiumVersion+" "+hauptDisplay.Bounds.Width.ToString()+"x"+hauptDisplay.Bounds.Height.ToString()+"";
+            cefSettings.UserAgent = "SparkleClient/"+version+" ("+string.Join(",",userAgentParams)+") Chromium/"+Cef.ChromiumVersion+" "+hauptDisplay.Bounds.Width.ToString()+"x"+hauptDisplay.Bounds.Height.ToString();
             cefSettings.Locale = "de";
 
             // The guard keeps Initialize to one call per process, as CEF requires.

@@ -97,8 +97,7 @@ namespace SparkleClientUpdater
             Version runningVersion = new Version(FileVersionInfo.GetVersionInfo("SparkleClient.exe").ProductVersion);
             Version newestVersion = new Version(newestVersionString);
 
-                int result = runningVersion.CompareTo(newestVersion);
-                return result < 0;
+                return runningVersion.CompareTo(newestVersion) < 0;
 
         }
 
@@ -147,7 +146,6 @@ namespace SparkleClientUpdater
             {
                 Console.WriteLine("");
                 Console.WriteLine("Update heruntergeladen. Archiv wird extrahiert. Bitte etwas Geduld.");
-                String zipPath = tmpFileName;
                 String destinationPath = Directory.GetCurrentDirectory();
                 String tempPath = getTmpDir();
                 String appTempPath = Path.Combine(tempPath, "extract");

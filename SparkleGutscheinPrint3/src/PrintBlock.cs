@@ -79,8 +79,6 @@ namespace SparkleGutscheinPrint3
             if (text == null || text == "") return;
             if (maxLines != 0)
             {
-                int numLines = getNumLines(text, font, size);
-
                 while (getNumLines(text, font, size) > maxLines && fontSize > 1)
                 {
                     fontSize--;
@@ -153,7 +151,7 @@ namespace SparkleGutscheinPrint3
         {
             try
             {
-                using var barcodeImage = Code128Rendering.MakeBarcodeImage(text, 1, Boolean.Parse("false"));
+                using var barcodeImage = Code128Rendering.MakeBarcodeImage(text, 1, false);
                 float ppmm = page.graphics.DpiX / barcodeImage.HorizontalResolution;
 
                 int bcWidth;
@@ -227,7 +225,7 @@ namespace SparkleGutscheinPrint3
                 try
                 {
                     Image image = Image.FromFile(text);
-                    var ratio = (float)image.Height / (float)image.Width;
+                    var ratio = (float)image.Height / image.Width;
                     page.DrawImage(image, addX(x), addY(y), width, width * ratio);
                     image.Dispose();
                     File.Delete(text);

@@ -27,7 +27,7 @@ namespace SparkleGutscheinPrint3
             IList<JToken> results = json["blocks"].Children().ToList();
             blocks = new List<PrintBlock>();
 
-            foreach (JToken result in json["blocks"].Children().ToList())
+            foreach (JToken result in results)
             {
                 try
                 {

@@ -15,8 +15,7 @@ namespace TSSRead
         // get available comports
         public string[] getPort()
         {
-            string[] ports = SerialPort.GetPortNames();
-            return ports;
+            return SerialPort.GetPortNames();
         }
 
         // set comport

@@ -184,8 +184,7 @@ namespace Netzwerkleser
             Socket sock = (Socket) ar.AsyncState;
             try
             {
-                int received = 0;
-                received = sock.EndReceive(ar);
+                int received = sock.EndReceive(ar);
                 // Zero bytes means the peer closed the connection, so the socket is closed and a
                 // reconnect begins.
                 if (received > 0)

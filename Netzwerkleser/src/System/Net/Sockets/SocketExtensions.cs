@@ -34,7 +34,7 @@ namespace System.Net.Sockets
                     inArray[i * BytesPerLong + 0] = (byte)(inValue[i] >> ((BytesPerLong - 4) * BitsPerByte) & 0xff);
                 }
                 // Output buffer for IOControl; the result is not read.
-                byte[] outArray = BitConverter.GetBytes((int)0);
+                byte[] outArray = BitConverter.GetBytes(0);
 
                 socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
                 socket.IOControl(IOControlCode.KeepAliveValues, inArray, outArray);
